@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using DorlaNor.WebAPI.CommonLib;
 
 namespace DorlaNor.WebAPI.CommonLib.Example
 {

@@ -78,7 +78,7 @@ namespace DorlaNor.WebAPI.CommonLib
             if (string.IsNullOrEmpty(lPrefixName))
             {
                 var lAssemblyName = Assembly.GetEntryAssembly()?.GetName().Name;
-                lPrefixName = string.IsNullOrEmpty(lAssemblyName) ? "Unknown" : lAssemblyName ?? "";
+                lPrefixName = string.IsNullOrEmpty(lAssemblyName) ? "Unknown" : lAssemblyName;
             }
             WriteFile($"{DateTime.Now}\t{pContent}", pIsForceOutput, $"{LogFolder}{Path.DirectorySeparatorChar}{lPrefixName}{DateTime.Now:yyyyMMdd}.log");
         }
@@ -192,7 +192,7 @@ namespace DorlaNor.WebAPI.CommonLib
         /// <param name="pLogFileValidDay"></param>
         public static void InitTimer(IEnumerable<String> pLogfileFolders, int pLogFileValidDay)
         {
-            timerWaitWatchLog = new System.Timers.Timer { Interval = ((double)(60 * 60 * 1000)) };//1小时循环一次
+            timerWaitWatchLog = new System.Timers.Timer { Interval = 60 * 60 * 1000 };//1小时循环一次
             timerWaitWatchLog.Elapsed += (sender, e) =>
             {
                 try

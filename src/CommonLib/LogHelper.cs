@@ -46,7 +46,7 @@ namespace DorlaNor.WebAPI.CommonLib
 
         private static void clearLogContents()
         {
-            while (LogContents.Any()) { LogHelper.LogFileInfo lLogFileInfo; LogContents.TryDequeue(out lLogFileInfo); }
+            while (LogContents.Any()) { LogContents.TryDequeue(out _); }
         }
         /// <summary>
         /// 停止日志功能
@@ -136,12 +136,12 @@ namespace DorlaNor.WebAPI.CommonLib
                 try
                 {
                     if (needExit) { return; }
-                    List<LogHelper.LogFileInfo> lLogFileInfos = null;
+                    List<LogFileInfo> lLogFileInfos = null;
                     lock (LogContents)
                     {
                         if (LogContents.Any())
                         {
-                            lLogFileInfos = new List<LogHelper.LogFileInfo>();
+                            lLogFileInfos = new List<LogFileInfo>();
                             lLogFileInfos.AddRange(LogContents);
                             clearLogContents();
                         }
@@ -159,12 +159,12 @@ namespace DorlaNor.WebAPI.CommonLib
                             {
                                 continue;
                             }
-                            var lFile = new System.IO.FileInfo(i.FileName);
+                            var lFile = new FileInfo(i.FileName);
                             if (string.IsNullOrEmpty(lFile.DirectoryName))
                             {
                                 continue;
                             }
-                            System.IO.Directory.CreateDirectory(lFile.DirectoryName);
+                            Directory.CreateDirectory(lFile.DirectoryName);
                             if (i.IsAppend)
                                 File.AppendAllText(i.FileName, i.LogContent + "\r\n");
                             else
